@@ -116,7 +116,7 @@ namespace DorraTro.Common
         public static string GetTimeStamp3(DateTime day) // convert theo UTC+7
         {
             TimeSpan ts = day.Subtract(new DateTime(1970, 1, 1, 7, 0, 0, DateTimeKind.Local));
-            return ((int)ts.TotalSeconds).ToString("yyyy-MM-ddTHH:mm:ss");
+            return new DateTime(1970, 1, 1).AddSeconds((int)ts.TotalSeconds).ToString("yyyy-MM-ddTHH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
         }
     }
     public class DuringTimePeriod

@@ -21,8 +21,9 @@ using System.Xml;
 using System.Xml.Xsl;
 using Microsoft.Win32;
 using RestSharp;
-using WindowsFormsApp1;
+using DorraTro.View;
 using Color = System.Windows.Media.Color;
+using DataFormat = RestSharp.DataFormat;
 using DataObject = System.Security.Cryptography.Xml.DataObject;
 using MessageBox = System.Windows.MessageBox;
 using MessageBoxButtons = System.Windows.Forms.MessageBoxButtons;
@@ -1075,7 +1076,7 @@ namespace DorraTro.ViewModel
                 }
                 else
                 {
-                    TTinNguoiYeuCauWindow win = new TTinNguoiYeuCauWindow();
+                    TTinNguoiYeuCauView win = new TTinNguoiYeuCauView();
                     win.ShowDialog();
                     TTinNguoiYeuCauModel PTien = win.DataContext as TTinNguoiYeuCauModel;
                     string dongY = PTien.DongY;
@@ -1266,7 +1267,7 @@ namespace DorraTro.ViewModel
                 }
                 else
                 {
-                    TTinNguoiYeuCauWindow win = new TTinNguoiYeuCauWindow();
+                    TTinNguoiYeuCauView win = new TTinNguoiYeuCauView();
                     win.ShowDialog();
                     TTinNguoiYeuCauModel PTien = win.DataContext as TTinNguoiYeuCauModel;
                     string dongY = PTien.DongY;
@@ -1964,7 +1965,7 @@ namespace DorraTro.ViewModel
                             }
                             else
                             {
-                                EmailSendMailKyFileWindow win = new EmailSendMailKyFileWindow();
+                                frmSendMail_KyFile win = new frmSendMail_KyFile();
                                 win.ShowDialog();
                                 EmailSendMailKyFileViewModel Ptien = win.DataContext as EmailSendMailKyFileViewModel;
                                 string dataemail = Ptien.DlieuEmail;
