@@ -20,7 +20,7 @@ namespace DorraTro.View
         {
             // Handlers and the view model are attached only after WebView2 has initialised.
             await PdfViewPdfViewCCn.EnsureCoreWebView2Async();
-            MouseDoubleClick += (s, args) => DragMove();
+            MouseDoubleClick += (s, args) => { if (args.LeftButton == System.Windows.Input.MouseButtonState.Pressed) DragMove(); };
             KeyDown += (s, args) =>
             {
                 // Escape closes directly, so the view model's result properties stay unset.

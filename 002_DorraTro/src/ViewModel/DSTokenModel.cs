@@ -158,7 +158,7 @@ namespace DorraTro.ViewModel
                     XmlNode ndsCKSNMua = xmlDoc.DocumentElement.SelectSingleNode("/HDon/DSCKS/NMua");
                     XmlNode ndsCKSCQT = xmlDoc.DocumentElement.SelectSingleNode("/HDon/DSCKS/CQT");
                     XmlNode mccqt = xmlDoc.DocumentElement.SelectSingleNode("/HDon/MCCQT");
-                    if (!string.IsNullOrEmpty(ndsCKSNBan.InnerText))
+                    if (ndsCKSNBan != null && !string.IsNullOrEmpty(ndsCKSNBan.InnerText))
                     {
                         string mstNBan = xmlDoc.DocumentElement.SelectSingleNode("/HDon/DLHDon/NDHDon/NBan/MST").InnerText;
                         string tenNB = xmlDoc.DocumentElement.SelectSingleNode("/HDon/DLHDon/NDHDon/NBan/Ten").InnerText;
@@ -204,7 +204,7 @@ namespace DorraTro.ViewModel
                         }
                         CertList.Add(new CertificateInfo() { ChuThe = "Người bán", NguoiKy = tenNB, ThongTin = kqBan, TrangThai = chungThuBan });
                     }
-                    if (!string.IsNullOrEmpty(ndsCKSNMua.InnerText))
+                    if (ndsCKSNMua != null && !string.IsNullOrEmpty(ndsCKSNMua.InnerText))
                     {
                         string chuThe1 = ndsCKSNMua.ChildNodes[0].ChildNodes[2].ChildNodes[0].ChildNodes[1].InnerXml;
                         File.WriteAllText(AppDomain.CurrentDomain.BaseDirectory + "Signature_NMua.cer", chuThe1);
@@ -221,7 +221,7 @@ namespace DorraTro.ViewModel
                             }
                             else
                             {
-                                if (posCN == 0)
+                                if (commaIndex == 0)
                                 {
                                     this.valueCN = substring.Substring(3);
                                 }
@@ -272,9 +272,9 @@ namespace DorraTro.ViewModel
                         }
                         CertList.Add(new CertificateInfo() { ChuThe = "Người mua", NguoiKy = tenNM, ThongTin = kqMua, TrangThai = chungThuMua });
                     }
-                    if (!string.IsNullOrEmpty(mccqt.InnerText))
+                    if (mccqt != null && !string.IsNullOrEmpty(mccqt.InnerText))
                     {
-                        if (!string.IsNullOrEmpty(ndsCKSCQT.InnerText))
+                        if (ndsCKSCQT != null && !string.IsNullOrEmpty(ndsCKSCQT.InnerText))
                         {
                             string chuThe_CQT = ndsCKSCQT.ChildNodes[0].ChildNodes[2].ChildNodes[0].ChildNodes[1].InnerXml;    
                             File.WriteAllText(AppDomain.CurrentDomain.BaseDirectory + "Signature_TCT.cer", chuThe_CQT);
@@ -447,7 +447,7 @@ namespace DorraTro.ViewModel
                         }
                         else
                         {
-                            if (posCN == 0)
+                            if (commaIndex == 0)
                             {
                                 this.valueCN = substring.Substring(3);
                             }
@@ -646,7 +646,7 @@ namespace DorraTro.ViewModel
                             }
                             else
                             {
-                                if (posCN == 0)
+                                if (commaIndex == 0)
                                 {
                                     this.valueCN = substring.Substring(3);
                                 }

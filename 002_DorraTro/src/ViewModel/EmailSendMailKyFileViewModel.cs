@@ -50,11 +50,11 @@ namespace DorraTro.ViewModel
                     return;
                 p.DragMove();
             });
-            // The window closes even when validation fails, leaving Email and DlieuEmail unset.
+            // The window closes only once Ok has accepted the address.
             OkCommand = new RelayCommand<System.Windows.Window>((p) => { return true; }, (p) =>
             {
                 Ok();
-                if (p == null)
+                if (p == null || DlieuEmail != "OK")
                     return;
                 p.Close();
             });

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Security.Cryptography;
+using System.Text;
 using System.Windows;
 using System.Windows.Input;
 using System.Xaml;
@@ -78,7 +79,7 @@ namespace DorraTro.ViewModel
                 XDocument xmlDocument = new XDocument(
                     new XElement("CauHinhGmail",
                         new XElement("Email", EmailDuLieu),
-                        new XElement("Password", PassEmailDuLieu)
+                        new XElement("Password", Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(PassEmailDuLieu), null, DataProtectionScope.CurrentUser)))
                     )
                 );
 
@@ -124,13 +125,13 @@ namespace DorraTro.ViewModel
                     var pass = xmlDoc.SelectSingleNode("//CauHinhGmail//Password", namespaceManager);
                     var passValue = pass?.InnerText;
                     EmailDuLieu = emailValue;
-                    PassEmailDuLieu = passValue;
+                    PassEmailDuLieu = Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(passValue), null, DataProtectionScope.CurrentUser));
 
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                MessageBox.Show("Lỗi khi đọc thông tin: " + ex.Message, "GarroTia Invoice thông báo", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
     }

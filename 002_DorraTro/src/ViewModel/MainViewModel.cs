@@ -1375,7 +1375,7 @@ namespace DorraTro.ViewModel
             string password = "<SMTP_PASSWORD>";
             string host = "mail.invoice-service.example";
             int port = 25;
-            bool ssl = false;
+            bool ssl = true;
             string to = "requests@invoice-service.example";
             string SpathFileXml = SpathFileXmlYC;
             try
@@ -1444,7 +1444,7 @@ namespace DorraTro.ViewModel
             string password = "<SMTP_PASSWORD>";
             string host = "mail.invoice-service.example";
             int port = 25;
-            bool ssl = false;
+            bool ssl = true;
             string to = Mail1;
             try
             {
@@ -1687,7 +1687,7 @@ namespace DorraTro.ViewModel
                                     {
                                         valueCN = subStr.Substring(3);
                                     }
-                                    else if (vt == 0)
+                                    else if (dauphy == 0)
                                     {
                                         valueCN = subStr.Substring(3);
                                     }
@@ -1924,7 +1924,7 @@ namespace DorraTro.ViewModel
                         {
                             valueCN = subStr.Substring(3);
                         }
-                        else if (vt == 0)
+                        else if (dauphy == 0)
                         {
                             valueCN = subStr.Substring(3);
                         }
@@ -2154,7 +2154,7 @@ namespace DorraTro.ViewModel
             string password = "<SMTP_PASSWORD>";
             string host = "mail.invoice-service.example";
             int port = 25;
-            bool ssl = false;
+            bool ssl = true;
             string to = Mail1;
             try
             {
@@ -2244,7 +2244,7 @@ namespace DorraTro.ViewModel
             string password = "<SMTP_PASSWORD>";
             string host = "mail.invoice-service.example";
             int port = 25;
-            bool ssl = false;
+            bool ssl = true;
             string to = mailgui;
             try
             {
