@@ -107,8 +107,7 @@ namespace DorraTro.ViewModel
                 {
                     String message = "Quý khách vui lòng nhập Email để gửi File sau khi ký!!!";
                     String caption = "Contoso thông báo";
-                    System.Windows.Forms.MessageBoxButtons buttons = System.Windows.Forms.MessageBoxButtons.OK;
-                    MessageBox.Show(message, caption, (MessageBoxButton)buttons, MessageBoxImage.Error);
+                    MessageBox.Show(message, caption, MessageBoxButton.OK, MessageBoxImage.Error);
                     return false;
                 }
             }

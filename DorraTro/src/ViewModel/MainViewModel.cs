@@ -26,7 +26,6 @@ using Color = System.Windows.Media.Color;
 using DataFormat = RestSharp.DataFormat;
 using DataObject = System.Security.Cryptography.Xml.DataObject;
 using MessageBox = System.Windows.MessageBox;
-using MessageBoxButtons = System.Windows.Forms.MessageBoxButtons;
 using Path = System.IO.Path;
 using Rectangle = System.Windows.Shapes.Rectangle;
 using Transform = System.Windows.Media.Transform;
@@ -403,8 +402,7 @@ namespace DorraTro.ViewModel
                         Thongbao += "\n";
                         Thongbao += "GarroTia sẽ hỗ trợ view dưới dạng các node của xml";
                         string Caption = "GarroTia Online thông báo";
-                        MessageBoxButtons MyButton = MessageBoxButtons.OK;
-                        MessageBox.Show(Thongbao, Caption, ((MessageBoxButton)MyButton), MessageBoxImage.Hand);
+                        MessageBox.Show(Thongbao, Caption, MessageBoxButton.OK, MessageBoxImage.Hand);
                         #region 
                         if (nodeName1.Equals("xml") || nodeName1.Equals("xml-stylesheet"))
                         {
@@ -1041,8 +1039,7 @@ namespace DorraTro.ViewModel
                         Thongbao += "\n";
                         Thongbao += "GarroTia sẽ hỗ trợ view dưới dạng các node của xml";
                         string Caption = "GarroTia Online thông báo";
-                        MessageBoxButtons MyButton = MessageBoxButtons.OK;
-                        MessageBox.Show(Thongbao, Caption, ((MessageBoxButton)MyButton), MessageBoxImage.Hand);
+                        MessageBox.Show(Thongbao, Caption, MessageBoxButton.OK, MessageBoxImage.Hand);
                         WebBrowser = path;
                     }
                 }
@@ -1069,8 +1066,7 @@ namespace DorraTro.ViewModel
                         Thongbao += "\n";
                         Thongbao += "GarroTia sẽ hỗ trợ view dưới dạng các node của xml";
                         string Caption = "GarroTia Online thông báo";
-                        MessageBoxButtons MyButton = MessageBoxButtons.OK;
-                        MessageBox.Show(Thongbao, Caption, ((MessageBoxButton)MyButton), MessageBoxImage.Hand);
+                        MessageBox.Show(Thongbao, Caption, MessageBoxButton.OK, MessageBoxImage.Hand);
                         WebBrowser = path;
                     }
                 }
@@ -1091,8 +1087,7 @@ namespace DorraTro.ViewModel
                         {
                             string Thongbao = "Gửi yêu cầu Thất bại!!!";
                             string Caption = "GarroTia Online thông báo";
-                            MessageBoxButtons MyButton = MessageBoxButtons.OK;
-                            MessageBox.Show(Thongbao, Caption, ((MessageBoxButton)MyButton), MessageBoxImage.Hand);
+                            MessageBox.Show(Thongbao, Caption, MessageBoxButton.OK, MessageBoxImage.Hand);
                         }
                         else
                         {
@@ -1150,8 +1145,7 @@ namespace DorraTro.ViewModel
                     Thongbao += "\n";
                     Thongbao += "GarroTia sẽ hỗ trợ view dưới dạng các node của xml";
                     string Caption = "GarroTia Online thông báo";
-                    MessageBoxButtons MyButton = MessageBoxButtons.OK;
-                    MessageBox.Show(Thongbao, Caption, ((MessageBoxButton)MyButton), MessageBoxImage.Hand);
+                    MessageBox.Show(Thongbao, Caption, MessageBoxButton.OK, MessageBoxImage.Hand);
                     WebBrowser = path;
                 }
                 #endregion
@@ -1186,8 +1180,7 @@ namespace DorraTro.ViewModel
                     Thongbao += "\n";
                     Thongbao += "GarroTia sẽ hỗ trợ view dưới dạng các node của xml";
                     string Caption = "GarroTia Online thông báo";
-                    MessageBoxButtons MyButton = MessageBoxButtons.OK;
-                    MessageBox.Show(Thongbao, Caption, ((MessageBoxButton)MyButton), MessageBoxImage.Hand);
+                    MessageBox.Show(Thongbao, Caption, MessageBoxButton.OK, MessageBoxImage.Hand);
                     WebBrowser = path;
                 }
                 #endregion
@@ -1225,8 +1218,7 @@ namespace DorraTro.ViewModel
                     Thongbao += "\n";
                     Thongbao += "GarroTia sẽ hỗ trợ view dưới dạng các node của xml";
                     string Caption = "GarroTia Online thông báo";
-                    MessageBoxButtons MyButton = MessageBoxButtons.OK;
-                    MessageBox.Show(Thongbao, Caption, ((MessageBoxButton)MyButton), MessageBoxImage.Hand);
+                    MessageBox.Show(Thongbao, Caption, MessageBoxButton.OK, MessageBoxImage.Hand);
                     #region 
                     if (nodeName1.Equals("xml") || nodeName1.Equals("xml-stylesheet"))
                     {
@@ -1282,8 +1274,7 @@ namespace DorraTro.ViewModel
                         {
                             string Thongbao = "Gửi yêu cầu Thất bại!!!";
                             string Caption = "GarroTia Online thông báo";
-                            MessageBoxButtons MyButton = MessageBoxButtons.OK;
-                            MessageBox.Show(Thongbao, Caption, ((MessageBoxButton)MyButton), MessageBoxImage.Hand);
+                            MessageBox.Show(Thongbao, Caption, MessageBoxButton.OK, MessageBoxImage.Hand);
                         }
                         else
                         {
@@ -1585,8 +1576,7 @@ namespace DorraTro.ViewModel
                             Thongbao += "\n";
                             Thongbao += "GarroTia sẽ hỗ trợ view dưới dạng các node của xml";
                             string Caption = "GarroTia Online thông báo";
-                            MessageBoxButtons MyButton = MessageBoxButtons.OK;
-                            MessageBox.Show(Thongbao, Caption, ((MessageBoxButton)MyButton), MessageBoxImage.Hand);
+                            MessageBox.Show(Thongbao, Caption, MessageBoxButton.OK, MessageBoxImage.Hand);
                             WebBrowser = path;
                         }
                         #endregion
@@ -1616,8 +1606,7 @@ namespace DorraTro.ViewModel
                         Thongbao += "\n";
                         Thongbao += "GarroTia sẽ hỗ trợ view dưới dạng các node của xml";
                         string Caption = "GarroTia Online thông báo";
-                        MessageBoxButtons MyButton = MessageBoxButtons.OK;
-                        MessageBox.Show(Thongbao, Caption, ((MessageBoxButton)MyButton), MessageBoxImage.Hand);
+                        MessageBox.Show(Thongbao, Caption, MessageBoxButton.OK, MessageBoxImage.Hand);
                         WebBrowser = path;
                     }
                 }
@@ -1759,8 +1748,7 @@ namespace DorraTro.ViewModel
                                                 Thongbao += "\n";
                                                 Thongbao += "Gửi mail cho Bên mua thất bại";
                                                 string Caption = "GarroTia Online thông báo";
-                                                MessageBoxButtons MyButton = MessageBoxButtons.OK;
-                                                MessageBox.Show(Thongbao, Caption, ((MessageBoxButton)MyButton), MessageBoxImage.Hand);
+                                                MessageBox.Show(Thongbao, Caption, MessageBoxButton.OK, MessageBoxImage.Hand);
                                             }
                                             else
                                             {
@@ -1772,8 +1760,7 @@ namespace DorraTro.ViewModel
                                     {
                                         string Thongbao = "Mã số thuế của Chứng thư số không khớp với MST của tài khoản, vui lòng chọn lại chứng thư số đúng!!!";
                                         string Caption = "GarroTia Invoice thông báo";
-                                        MessageBoxButtons MyButton = MessageBoxButtons.OK;
-                                        MessageBox.Show(Thongbao, Caption, ((MessageBoxButton)MyButton), MessageBoxImage.Hand);
+                                        MessageBox.Show(Thongbao, Caption, MessageBoxButton.OK, MessageBoxImage.Hand);
                                         return;
                                     }
                                 }
@@ -1781,8 +1768,7 @@ namespace DorraTro.ViewModel
                                 {
                                     string Thongbao = "Mã số thuế của bên Mua đang để trống, vui lòng kiểm tra lại!!!";
                                     string Caption = "GarroTia Invoice thông báo";
-                                    MessageBoxButtons MyButton = MessageBoxButtons.OK;
-                                    MessageBox.Show(Thongbao, Caption, ((MessageBoxButton)MyButton), MessageBoxImage.Hand);
+                                    MessageBox.Show(Thongbao, Caption, MessageBoxButton.OK, MessageBoxImage.Hand);
                                     return;
                                 }
                             }
@@ -1795,8 +1781,7 @@ namespace DorraTro.ViewModel
             {
                 string Thongbao = "Chưa cắm token, window đang nhớ Cert token, vui lòng kiểm tra lại!!!";
                 string Caption = "GarroTia Invoice thông báo";
-                MessageBoxButtons MyButton = MessageBoxButtons.OK;
-                MessageBox.Show(Thongbao, Caption, ((MessageBoxButton)MyButton), MessageBoxImage.Hand);
+                MessageBox.Show(Thongbao, Caption, MessageBoxButton.OK, MessageBoxImage.Hand);
             }
         }
         private bool SignBBanXML()
@@ -1978,8 +1963,7 @@ namespace DorraTro.ViewModel
                                         Thongbao += "\n";
                                         Thongbao += "Gửi mail Hóa đơn đã ký cho Bên bán thất bại";
                                         string Caption = "GarroTia Online thông báo";
-                                        MessageBoxButtons MyButton = MessageBoxButtons.OK;
-                                        MessageBox.Show(Thongbao, Caption, ((MessageBoxButton)MyButton), MessageBoxImage.Hand);
+                                        MessageBox.Show(Thongbao, Caption, MessageBoxButton.OK, MessageBoxImage.Hand);
                                     }
                                     else
                                     {
@@ -1992,8 +1976,7 @@ namespace DorraTro.ViewModel
                         {
                             string Thongbao = "Mã số thuế của Chứng thư số không khớp với MST của tài khoản, vui lòng chọn lại chứng thư số đúng!!!";
                             string Caption = "GarroTia Invoice thông báo";
-                            MessageBoxButtons MyButton = MessageBoxButtons.OK;
-                            MessageBox.Show(Thongbao, Caption, ((MessageBoxButton)MyButton), MessageBoxImage.Hand);
+                            MessageBox.Show(Thongbao, Caption, MessageBoxButton.OK, MessageBoxImage.Hand);
                             return;
                         }
                     }
@@ -2001,8 +1984,7 @@ namespace DorraTro.ViewModel
                     {
                         string Thongbao = "Mã số thuế của bên Mua đang để trống, vui lòng kiểm tra lại!!!";
                         string Caption = "GarroTia Invoice thông báo";
-                        MessageBoxButtons MyButton = MessageBoxButtons.OK;
-                        MessageBox.Show(Thongbao, Caption, ((MessageBoxButton)MyButton), MessageBoxImage.Hand);
+                        MessageBox.Show(Thongbao, Caption, MessageBoxButton.OK, MessageBoxImage.Hand);
                         return;
                     }
                 }
@@ -2012,8 +1994,7 @@ namespace DorraTro.ViewModel
             {
                 string Thongbao = "Chưa cắm token, window đang nhớ Cert token, vui lòng kiểm tra lại!!!";
                 string Caption = "GarroTia Invoice thông báo";
-                MessageBoxButtons MyButton = MessageBoxButtons.OK;
-                MessageBox.Show(Thongbao, Caption, ((MessageBoxButton)MyButton), MessageBoxImage.Hand);
+                MessageBox.Show(Thongbao, Caption, MessageBoxButton.OK, MessageBoxImage.Hand);
             }
         }
         private bool SignHDonXML()

@@ -260,8 +260,7 @@ namespace DorraTro.ViewModel
                 {
                     String message = "Quý khách vui lòng nhập thông tin liên hệ (Tên và số Điện thoại)!!!";
                     String caption = "Contoso thông báo";
-                    System.Windows.Forms.MessageBoxButtons buttons = System.Windows.Forms.MessageBoxButtons.OK;
-                    MessageBox.Show(message, caption, (MessageBoxButton)buttons, MessageBoxImage.Error);
+                    MessageBox.Show(message, caption, MessageBoxButton.OK, MessageBoxImage.Error);
                     return false;
                 }
             }
