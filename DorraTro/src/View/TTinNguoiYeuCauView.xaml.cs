@@ -19,7 +19,7 @@ namespace DorraTro.View
         {
 
             // Handlers and the view model are attached only after WebView2 has initialised.
-            await PdfViewPdfViewCCn.EnsureCoreWebView2Async();
+            await webView.EnsureCoreWebView2Async();
             MouseDoubleClick += (s, args) => { if (args.LeftButton == System.Windows.Input.MouseButtonState.Pressed) DragMove(); };
             KeyDown += (s, args) =>
             {
