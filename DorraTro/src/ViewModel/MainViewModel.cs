@@ -29,7 +29,6 @@ using MessageBox = System.Windows.MessageBox;
 using Path = System.IO.Path;
 using Rectangle = System.Windows.Shapes.Rectangle;
 using Transform = System.Windows.Media.Transform;
-using XNode = System.Xml.XmlNode;
 using System.Security.Policy;
 
 namespace DorraTro.ViewModel
@@ -231,7 +230,7 @@ namespace DorraTro.ViewModel
         {
             if (XmlCheck)
             {
-                WebBrowser = xmlTempPath.ToString();
+                WebBrowser = xmlTempPath;
             }
             else if (HtmlCheck)
             {
@@ -282,7 +281,7 @@ namespace DorraTro.ViewModel
         {
             if (XmlCheck)
             {
-                WebBrowser = xmlTempPath.ToString();
+                WebBrowser = xmlTempPath;
             }
             else if (HtmlCheck)
             {
