@@ -6,7 +6,6 @@ using Microsoft.Win32;
 using System.Xml;
 using System.Security.Cryptography.Xml;
 using System.Security.Cryptography;
-using System.Windows.Forms;
 using System.Security.Cryptography.X509Certificates;
 using System.Collections.ObjectModel;
 
@@ -351,8 +350,6 @@ namespace DorraTro.ViewModel
                         string mstNNT = xmlDoc.DocumentElement.SelectSingleNode("/TKhai/DLTKhai/TTChung/MST").InnerText;
                         string chuThe1 = ndsCKSNNT.ChildNodes[0].ChildNodes[2].ChildNodes[0].ChildNodes[1].InnerXml;
                         File.WriteAllText(AppDomain.CurrentDomain.BaseDirectory + "Signature_NNT.cer", chuThe1);
-                        ListViewItem item1 = new ListViewItem("Người nộp thuế");
-                        item1.SubItems.Add(tenNNT);
                         CertList.Add(new CertificateInfo() { ChuThe = "Người nộp thuế", NguoiKy = tenNNT });
                     }
                 }
@@ -363,8 +360,6 @@ namespace DorraTro.ViewModel
                     {
                         string chuThe1 = ndsCKSCQT.ChildNodes[0].ChildNodes[2].ChildNodes[0].ChildNodes[1].InnerXml;
                         File.WriteAllText(AppDomain.CurrentDomain.BaseDirectory + "Signature_TCT.cer", chuThe1);
-                        ListViewItem item1 = new ListViewItem("Cơ quan thuế");
-                        item1.SubItems.Add("TỔNG CỤC THUẾ");
                         CertList.Add(new CertificateInfo() { ChuThe = "Cơ quan thuế", NguoiKy = "TỔNG CỤC THUẾ" });
                     }
 
@@ -423,8 +418,6 @@ namespace DorraTro.ViewModel
                             chungThuBan = "Lỗi: " + status.StatusInformation;
                         }
                     }
-                    ListViewItem item1 = new ListViewItem("Người bán");
-                    item1.SubItems.Add(tenNB);
                     CertList.Add(new CertificateInfo() { ChuThe = "Người bán", NguoiKy = tenNB, ThongTin = kqBan, TrangThai = chungThuBan });
                 }
                 if (ndsCKSNMua == null || string.IsNullOrEmpty(ndsCKSNMua.InnerText))
@@ -563,8 +556,6 @@ namespace DorraTro.ViewModel
                     string mstNNT = xmlDoc.DocumentElement.SelectSingleNode("DLTKhai/TTChung/MST").InnerText;
                     string chuThe1 = ndsCKSNNT.ChildNodes[0].ChildNodes[2].ChildNodes[0].ChildNodes[1].InnerXml;
                     File.WriteAllText(AppDomain.CurrentDomain.BaseDirectory + "Signature_NNT.cer", chuThe1);
-                    ListViewItem item1 = new ListViewItem("Người nộp thuế");
-                    item1.SubItems.Add(tenNNT);
                     CertList.Add(new CertificateInfo() { ChuThe = "Người nộp thuế", NguoiKy = tenNNT });
                 }
             }
@@ -576,8 +567,6 @@ namespace DorraTro.ViewModel
        
                     string chuThe1 = ndsCKSCQT.ChildNodes[0].ChildNodes[2].ChildNodes[0].ChildNodes[1].InnerXml;
                     File.WriteAllText(AppDomain.CurrentDomain.BaseDirectory + "Signature_TCT.cer", chuThe1);
-                    ListViewItem item1 = new ListViewItem("Cơ quan thuế");
-                    item1.SubItems.Add("TỔNG CỤC THUẾ");
                     CertList.Add(new CertificateInfo() { ChuThe = "Cơ quan thuế", NguoiKy = "TỔNG CỤC THUẾ" });
                 }
 
@@ -620,8 +609,6 @@ namespace DorraTro.ViewModel
                         string tenNB = xmlDoc.DocumentElement.SelectSingleNode("DLBBan/NBan/Ten").InnerText;
                         string chuThe = ndsCKSNBan.ChildNodes[0].ChildNodes[2].ChildNodes[0].ChildNodes[1].InnerXml;
                         File.WriteAllText(AppDomain.CurrentDomain.BaseDirectory + "Signature_NBan.cer", chuThe);
-                        ListViewItem item1 = new ListViewItem("Người bán");
-                        item1.SubItems.Add(tenNB);
                         CertList.Add(new CertificateInfo() { ChuThe = "Người bán", NguoiKy = tenNB });
                     }
                     if (ndsCKSNMua.InnerText == "" || ndsCKSNMua.InnerText == null)

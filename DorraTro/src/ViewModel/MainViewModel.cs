@@ -1789,7 +1789,6 @@ namespace DorraTro.ViewModel
             {
                 XmlDocument xmlDoc = new XmlDocument();
                 xmlDoc.Load(Spath + ".xml");
-                HMACSHA1 hashAlgorithm = new HMACSHA1();
                 string signerBBan = SignXmlBBan(xmlDoc, _x509);
                 if (signerBBan == null)
                 {
@@ -1842,7 +1841,6 @@ namespace DorraTro.ViewModel
                 signingTime.InnerText = DateTimeToCanonicalRepresentation();
                 signatureProperty.AppendChild(signingTime);
                 signedXml.ComputeSignature();
-                RSACryptoServiceProvider provider = new RSACryptoServiceProvider();
                 KeyInfo keyInfo = new KeyInfo();
                 KeyInfoX509Data keyInfoX509Data = new KeyInfoX509Data(cert);
                 keyInfoX509Data.AddSubjectName(cert.Subject);
@@ -2002,7 +2000,6 @@ namespace DorraTro.ViewModel
             {
                 XmlDocument xmlDoc = new XmlDocument();
                 xmlDoc.Load(Spath + ".xml");
-                HMACSHA1 hashAlgorithm = new HMACSHA1();
                 string signerBBan = SignXmlHDon(xmlDoc, _x509);
                 if (signerBBan == null)
                 {
@@ -2055,7 +2052,6 @@ namespace DorraTro.ViewModel
                 signingTime.InnerText = DateTimeToCanonicalRepresentation();
                 signatureProperty.AppendChild(signingTime);
                 signedXml.ComputeSignature();
-                RSACryptoServiceProvider provider = new RSACryptoServiceProvider();
                 KeyInfo keyInfo = new KeyInfo();
                 KeyInfoX509Data keyInfoX509Data = new KeyInfoX509Data(cert);
                 keyInfoX509Data.AddSubjectName(cert.Subject);
